@@ -111,7 +111,9 @@ namespace CRRUN12
 					iJOBNR = iJOBERLEDIGT + 1;
 				} catch (Exception err) {
 					MessageBox.Show(err.Message, "CRRUN12");
+					// The queue is reset, so its re-read counters would end the loop here.
 					ResetRegistryJobs();
+					break;
 				}
 			}
 

@@ -5,8 +5,6 @@ using CRRUN12.xBib;
 using CrystalDecisions.CrystalReports.Engine; 
 using CrystalDecisions.Windows.Forms;
 using CrystalDecisions.Shared; 
-using LidorSystems.IntegralUI.Containers.TabControl; 
-using LidorSystems.IntegralUI.Containers.Expander; 
 using System.IO;
 using MySql.Data.MySqlClient;
 using System.Data.OracleClient;
@@ -909,18 +907,17 @@ namespace CRRUN12
 				//-----------------------------------------------------------------------
 				// Ziel des Reports ist Drucker:
 
+				// In the demo version a print job switches to target 1, so the printer block is
+				// skipped and only the preview block below runs.
+				if (bDemoVersion && iZiel == 0)
+				{
+					MessageBox.Show("Demo-Version erlaubt keinen Druck, die Vorschau wird stattdessen angezeigt.");
+					iZiel = 1;
+				}
+
 				if (iZiel == 0)
 				{
 					MinimizeWindow();
-
-					// In the demo version the target switches to 1. Because the preview block
-					// below checks iZiel again, the preview then also runs after this printer
-					// block.
-					if (bDemoVersion)
-					{
-						MessageBox.Show("Demo-Version erlaubt keinen Druck, die Vorschau wird stattdessen angezeigt.");
-						iZiel = 1;
-					}
 
 					// Landscape is applied only when requested; otherwise the orientation stored
 					// in the report is kept.

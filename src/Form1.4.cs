@@ -284,8 +284,8 @@ namespace CRRUN12
             catch { }
 
 
-            // Filter receives the user short name, the same value as UserKurzname.
-            try { reportDocument1.DataDefinition.FormulaFields["Filter"].Text = "\"" + strKurzname + "\""; }
+            // Filter receives the job's filter text (Formel/Filter).
+            try { reportDocument1.DataDefinition.FormulaFields["Filter"].Text = "\"" + sFilterText + "\""; }
             catch { }
 
             try { reportDocument1.DataDefinition.FormulaFields["FirmaName1"].Text = "\"" + Bib.GetParamText1("FirmaName1", "1", "") + "\""; }
@@ -777,15 +777,15 @@ namespace CRRUN12
         {
             xBib.Biblio Bibl = new xBib.Biblio();
             string sSignatur;
-            // With several stores the signature parameter is read without a branch key; otherwise
-            // the current branch selects a branch-specific signature.
+            // With several stores the current branch selects a branch-specific signature;
+            // otherwise the signature parameter is read without a branch key.
             if (bMultiLager == true)
             {
-                sSignatur = Bibl.GetParamText("EMAILSIGN", "", "");
+                sSignatur = Bibl.GetParamText("EMAILSIGN", sFiliale, "");
             }
             else
             {
-                sSignatur = Bibl.GetParamText("EMAILSIGN", sFiliale, "");
+                sSignatur = Bibl.GetParamText("EMAILSIGN", "", "");
             }
 
             StringBuilder stb = new StringBuilder();

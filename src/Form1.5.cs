@@ -478,7 +478,10 @@ namespace CRRUN12
 
         private void btnQuerformat_Click(object sender, EventArgs e)
         {
-            printDialog1.ShowDialog();
+            if (printDialog1.ShowDialog() == DialogResult.OK)
+            {
+                CopyPrintOptions(reportDocument1, printDialog1.PrinterSettings, printDialog1.PrinterSettings.DefaultPageSettings);
+            }
             crViewer.RefreshReport();
         }
 

@@ -1,0 +1,69 @@
+-- CRRUN12: the tables that the program reads and writes (MariaDB), in the case the code writes them.
+
+CREATE TABLE IF NOT EXISTS gevparam (
+	PARAMNAME     VARCHAR(50) NOT NULL,
+	PARAMVARIANTE VARCHAR(50) NOT NULL DEFAULT '',
+	PARAMTEXT1    VARCHAR(255),
+	PARAMINT1     INT,
+	PARAMINT2     INT,
+	PARAMINT3     INT,
+	PRIMARY KEY (PARAMNAME, PARAMVARIANTE)
+);
+
+CREATE TABLE IF NOT EXISTS gevparamtext (
+	PARAMNAME VARCHAR(50) NOT NULL,
+	KENNZ1    VARCHAR(50) NOT NULL DEFAULT '',
+	PARAMTEXT TEXT,
+	PRIMARY KEY (PARAMNAME, KENNZ1)
+);
+
+CREATE TABLE IF NOT EXISTS PRINTJOBS (
+	NUMMER       INT,
+	PRINTART     INT,
+	EINGANGSUSER VARCHAR(20)
+);
+
+CREATE TABLE IF NOT EXISTS dokument (
+	D_ID                   INT AUTO_INCREMENT PRIMARY KEY,
+	D_BEZUG_ADRNR          INT,
+	D_EMPF_KURZNAME        VARCHAR(50),
+	D_BEZUG_FORMULAR       INT,
+	D_DOKUMENTENART        INT,
+	D_BEZUG_AUFTRNR        INT,
+	D_BEZUG_RECHNNR        INT,
+	D_BEZUG_BESTELLNR      INT,
+	D_BEZUG_FER_TABKALK_KO INT,
+	D_BEZUG_KOTRNR         INT,
+	D_BEZUG_REPAUFTRNR     INT,
+	D_PFAD                 VARCHAR(255),
+	D_DATEINAME            VARCHAR(255),
+	D_BETREFF              VARCHAR(255),
+	D_BEMERKUNG            VARCHAR(255),
+	ERFDATUM               DATE,
+	ERFUSER                VARCHAR(20)
+);
+
+-- Ansprechpartner einer Adresse (Adresssuche An, CC, BCC)
+CREATE TABLE IF NOT EXISTS ansprechpartner (
+	ADRNR INT NOT NULL,
+	NAME  VARCHAR(80),
+	EMAIL VARCHAR(120),
+	FAX   VARCHAR(40)
+);
+
+-- Auftrag mit Auftragsart und die Dokumente einer Auftragsart (Anhänge aus den Auftragsdokumenten)
+CREATE TABLE IF NOT EXISTS auftrag (
+	AUFTRNR  INT PRIMARY KEY,
+	AUFTRART VARCHAR(20)
+);
+
+CREATE TABLE IF NOT EXISTS auftrartdok (
+	AUFTRART  VARCHAR(20),
+	PFADNAME  VARCHAR(255),
+	DATEINAME VARCHAR(255)
+);
+
+-- Die Verbindungsprüfung liest Sprache/1, der Export den Dokumentenpfad, der Beispiel-Report FirmaName1.
+INSERT IGNORE INTO gevparam (PARAMNAME, PARAMVARIANTE, PARAMTEXT1) VALUES ('Sprache', '1', 'DE');
+INSERT IGNORE INTO gevparam (PARAMNAME, PARAMVARIANTE, PARAMTEXT1) VALUES ('DOKUMENTE', 'PFAD', '/tmp/crrun12-dokumente');
+INSERT IGNORE INTO gevparam (PARAMNAME, PARAMVARIANTE, PARAMTEXT1) VALUES ('FirmaName1', '1', 'Beispiel GmbH');

@@ -1,0 +1,15 @@
+#!/bin/bash
+# Startet MariaDB (falls nötig), legt Datenbank und Benutzer an und lädt db/schema.sql.
+# Datenbank, Benutzer und Passwort: $CRRUN12_DB (crrun12), $CRRUN12_USER (crrun12), $CRRUN12_PW (crrun12).
+set -e
+DB=${CRRUN12_DB:-crrun12}; DBUSER=${CRRUN12_USER:-crrun12}; PW=${CRRUN12_PW:-crrun12}
+if ! mysqladmin ping >/dev/null 2>&1; then
+	service mariadb start >/dev/null || (mysqld_safe >/dev/null 2>&1 &)
+	for i in $(seq 30); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
+fi
+mysql <<SQL
+CREATE DATABASE IF NOT EXISTS $DB;
+CREATE USER IF NOT EXISTS '$DBUSER'@'localhost' IDENTIFIED BY '$PW';
+GRANT ALL ON $DB.* TO '$DBUSER'@'localhost';
+SQL
+mysql "$DB" < "$(dirname "$0")/schema.sql"

@@ -1,0 +1,41 @@
+using System;
+using System.Windows.Forms;
+
+namespace CRRUN12
+{
+	static class Program
+	{
+		/// <summary>
+		/// Mit /nurstarten startet das Programm nur (versteckt, mit dem Menü im Infobereich),
+		/// sonst werden die Jobs der Warteschlange sofort verarbeitet.
+		/// </summary>
+		[STAThread]
+		static void Main(string[] args)
+		{
+			Application.EnableVisualStyles();
+			bool bNurStarten = Array.Exists(args, a => a.ToLower() == "/nurstarten");
+			Application.Run(new Form1(bNurStarten));
+		}
+	}
+}
+
+namespace CRRUN12
+{
+	public partial class Form1
+	{
+		bool bLoadAufgerufen;
+
+		/// <summary>
+		/// Mono raises Load again whenever the window handle is recreated while Load still runs
+		/// (ShowInTaskbar in MinimizeWindow and ShowWindow recreates it), which would start the jobs
+		/// over and over; Load is raised once, as on Windows.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			if (bLoadAufgerufen)
+				return;
+			bLoadAufgerufen = true;
+			base.OnLoad(e);
+		}
+	}
+}
