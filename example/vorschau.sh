@@ -23,7 +23,7 @@ Setze("Formel", "Titel", "Beispiel-Vorschau");
 Setze("Formel", "UserKurzname", "MUSTER");
 Setze("Formel", "Filter", "Nur Kunden");
 Setze("Selection", "Count", "1");
-Setze("Selection", "0", "and {ADRESSEN.ORT} = \"Bern\"");
+Setze("Selection", "0", "{ADRESSEN.ORT} = \"Bern\"");
 counter.SetValue("JOBNR_MAX", n.ToString());
 if (counter.GetValue("JOBNR_ERLEDIGT") == null) counter.SetValue("JOBNR_ERLEDIGT", "0");
 counter.Close();

@@ -13,6 +13,10 @@ namespace CRRUN12
 		static void Main(string[] args)
 		{
 			Application.EnableVisualStyles();
+			// Mono ends the program on an error in the message loop, where Windows offers to go on
+			// (its X11 driver throws on a cursor change after ShowInTaskbar recreated the window);
+			// the error is written to the console and the program goes on.
+			Application.ThreadException += (s, e) => Console.Error.WriteLine(e.Exception);
 			bool bNurStarten = Array.Exists(args, a => a.ToLower() == "/nurstarten");
 			Application.Run(new Form1(bNurStarten));
 		}
