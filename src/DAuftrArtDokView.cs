@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -59,31 +58,13 @@ namespace CRRUN12
 		private void DAuftrArtDokView_Load(object sender, EventArgs e)
 		{
 			this.Text = "Dokumente der Auftragsart zu Auftrag " + iAuftrNr.ToString();
-			string sMarke = GlobaleVariablen.SqlDatenbankTyp == "ORACLE" ? ":" : "@";
-
-			IDbConnection Conn = new xSQL().GetConnectionObj();
 			try
 			{
-				Conn.ConnectionString = GlobaleVariablen.sConnectionString;
-				Conn.Open();
-				IDbCommand Cmd = Conn.CreateCommand();
-				Cmd.CommandText = "SELECT auftrartdok.PFADNAME, auftrartdok.DATEINAME FROM auftrag INNER JOIN auftrartdok ON auftrartdok.AUFTRART = auftrag.AUFTRART WHERE auftrag.AUFTRNR = " + sMarke + "AUFTRNR ORDER BY auftrartdok.DATEINAME";
-				IDbDataParameter P = Cmd.CreateParameter();
-				P.ParameterName = (sMarke == "@" ? "@" : "") + "AUFTRNR";
-				P.DbType = DbType.Int32;
-				P.Value = iAuftrNr;
-				Cmd.Parameters.Add(P);
-				DataTable T = new DataTable("auftrartdok");
-				T.Load(Cmd.ExecuteReader());
-				dataGridView1.DataSource = T;
+				dataGridView1.DataSource = new xSQL().GetDataTable("SELECT auftrartdok.PFADNAME, auftrartdok.DATEINAME FROM auftrag INNER JOIN auftrartdok ON auftrartdok.AUFTRART = auftrag.AUFTRART WHERE auftrag.AUFTRNR = {0}AUFTRNR ORDER BY auftrartdok.DATEINAME", "AUFTRNR", iAuftrNr);
 			}
 			catch (Exception exp)
 			{
 				MessageBox.Show("Fehler beim Lesen der Dokumente:\n" + exp.Message);
-			}
-			finally
-			{
-				if (Conn != null) Conn.Close();
 			}
 		}
 	}

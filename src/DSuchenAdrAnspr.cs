@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -75,31 +74,13 @@ namespace CRRUN12
 		{
 			int iAdrNr;
 			int.TryParse(labAdrNr.Text, out iAdrNr);
-			string sMarke = GlobaleVariablen.SqlDatenbankTyp == "ORACLE" ? ":" : "@";
-
-			IDbConnection Conn = new xSQL().GetConnectionObj();
 			try
 			{
-				Conn.ConnectionString = GlobaleVariablen.sConnectionString;
-				Conn.Open();
-				IDbCommand Cmd = Conn.CreateCommand();
-				Cmd.CommandText = "SELECT NAME, EMAIL, FAX FROM ansprechpartner WHERE ADRNR = " + sMarke + "ADRNR ORDER BY NAME";
-				IDbDataParameter P = Cmd.CreateParameter();
-				P.ParameterName = (sMarke == "@" ? "@" : "") + "ADRNR";
-				P.DbType = DbType.Int32;
-				P.Value = iAdrNr;
-				Cmd.Parameters.Add(P);
-				DataTable T = new DataTable("ansprechpartner");
-				T.Load(Cmd.ExecuteReader());
-				dataGridView1.DataSource = T;
+				dataGridView1.DataSource = new xSQL().GetDataTable("SELECT NAME, EMAIL, FAX FROM ansprechpartner WHERE ADRNR = {0}ADRNR ORDER BY NAME", "ADRNR", iAdrNr);
 			}
 			catch (Exception exp)
 			{
 				MessageBox.Show("Fehler beim Lesen der Ansprechpartner:\n" + exp.Message);
-			}
-			finally
-			{
-				if (Conn != null) Conn.Close();
 			}
 		}
 

@@ -148,6 +148,34 @@ namespace CRRUN12
         }
 
         /// <summary>
+        /// Reads sSelectString, whose one parameter stands as {0}sParamName ("@" marker, ":" for
+        /// ORACLE), with the value oWert over a connection from GlobaleVariablen.sConnectionString.
+        /// </summary>
+        public DataTable GetDataTable(string sSelectString, string sParamName, object oWert)
+        {
+            string sMarke = GlobaleVariablen.SqlDatenbankTyp == "ORACLE" ? ":" : "@";
+            IDbConnection Conn = GetConnectionObj();
+            try
+            {
+                Conn.ConnectionString = GlobaleVariablen.sConnectionString;
+                Conn.Open();
+                IDbCommand Cmd = Conn.CreateCommand();
+                Cmd.CommandText = string.Format(sSelectString, sMarke);
+                IDbDataParameter P = Cmd.CreateParameter();
+                P.ParameterName = (sMarke == "@" ? "@" : "") + sParamName;
+                P.Value = oWert;
+                Cmd.Parameters.Add(P);
+                DataTable T = new DataTable();
+                T.Load(Cmd.ExecuteReader());
+                return T;
+            }
+            finally
+            {
+                Conn.Close();
+            }
+        }
+
+        /// <summary>
         /// Opens its own connection from GlobaleVariablen.sConnectionString for each call and
         /// returns a table named sDataTableName, or null for an unknown database type.
         /// </summary>
