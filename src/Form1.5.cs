@@ -353,7 +353,7 @@ namespace CRRUN12
 
             O.SetRegistryString("COUNTER", "JOBNR_GELOESCHT", iJOBNR_Aktuell.ToString());
 
-            if (jobNrmax == iJOBNR_Aktuell)
+            if (jobNrmax <= iJOBNR_Aktuell)
             {
                 O.SetRegistryString("COUNTER", "JOBNR_MAX", "0");
                 O.SetRegistryString("COUNTER", "JOBNR_ERLEDIGT", "0");

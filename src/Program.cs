@@ -27,7 +27,7 @@ namespace CRRUN12
 {
 	public partial class Form1
 	{
-		bool bLoadAufgerufen;
+		bool bLoadAufgerufen, bNachLoadVerborgen;
 
 		/// <summary>
 		/// Mono raises Load again whenever the window handle is recreated while Load still runs
@@ -40,6 +40,21 @@ namespace CRRUN12
 				return;
 			bLoadAufgerufen = true;
 			base.OnLoad(e);
+			bNachLoadVerborgen = !Visible;
+		}
+
+		/// <summary>
+		/// Mono shows the form once Load returns, even when Load hid it (MinimizeWindow, as at the
+		/// start with /nurstarten); it stays hidden.
+		/// </summary>
+		protected override void SetVisibleCore(bool value)
+		{
+			base.SetVisibleCore(value);
+			if (bNachLoadVerborgen && !IsDisposed)
+			{
+				bNachLoadVerborgen = false;
+				base.SetVisibleCore(false);
+			}
 		}
 	}
 }

@@ -22,6 +22,12 @@ namespace CRRUN12.Tests
 		protected readonly string Ordner;
 		protected readonly List<string> Meldungen = new List<string>();
 
+		static TestBasis()
+		{
+			// wie Program.Main: Fehler der Nachrichtenschleife beenden das Programm nicht
+			Application.ThreadException += (s, e) => System.Console.Error.WriteLine(e.Exception);
+		}
+
 		protected TestBasis()
 		{
 			Ordner = Path.Combine(Path.GetTempPath(), "crrun12-test-" + Guid.NewGuid().ToString("N"));
@@ -29,7 +35,7 @@ namespace CRRUN12.Tests
 			Directory.CreateDirectory(Path.Combine(Ordner, "outbox"));
 			Environment.SetEnvironmentVariable("PRINTER_SPOOL", Path.Combine(Ordner, "spool"));
 			Environment.SetEnvironmentVariable("MAIL_OUTBOX", Path.Combine(Ordner, "outbox"));
-			Registry.CurrentUser.DeleteSubKeyTree(@"Software\Belsafen", false);
+			Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Belsafen", false);
 			Sql("DELETE FROM dokument; DELETE FROM gevparamtext; DELETE FROM ansprechpartner; DELETE FROM auftrag; DELETE FROM auftrartdok;"
 				+ "DELETE FROM gevparam WHERE PARAMNAME NOT IN ('Sprache', 'DOKUMENTE')");
 		}
@@ -48,7 +54,7 @@ namespace CRRUN12.Tests
 			for (int i = 0; i < werte.Length; i += 2)
 			{
 				string[] teile = werte[i].Split('/');
-				using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Belsafen\CRRUN12_" + n + @"\" + teile[0]))
+				using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Belsafen\CRRUN12_" + n + @"\" + teile[0]))
 					k.SetValue(teile[1], werte[i + 1]);
 			}
 			Zaehler("JOBNR_MAX", n.ToString());
@@ -64,13 +70,19 @@ namespace CRRUN12.Tests
 
 		protected static void Zaehler(string name, string wert)
 		{
-			using (RegistryKey k = Registry.CurrentUser.CreateSubKey(@"Software\Belsafen\CRRUN12\COUNTER"))
+			using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Belsafen\CRRUN12\COUNTER"))
+				k.SetValue(name, wert);
+		}
+
+		protected static void Registry(string abschnitt, string name, object wert)
+		{
+			using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Belsafen\CRRUN12\" + abschnitt))
 				k.SetValue(name, wert);
 		}
 
 		protected static string Wert(string schluessel, string name)
 		{
-			using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Belsafen\" + schluessel))
+			using (RegistryKey k = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Belsafen\" + schluessel))
 				return k == null ? null : k.GetValue(name)?.ToString();
 		}
 
@@ -147,18 +159,12 @@ namespace CRRUN12.Tests
 						Meldungen.Add(text);
 					DialogResult? dr = antwort != null ? antwort(f, text) : (text != null ? DialogResult.Yes : DialogResult.Cancel);
 					if (dr.HasValue)
-						f.DialogResult = text != null && dr == DialogResult.Yes && !Knopf(f, DialogResult.Yes) ? DialogResult.OK : dr.Value;
+						f.DialogResult = dr.Value;
 				}
 			};
 			timer.Start();
 			try { aktion(); }
 			finally { timer.Stop(); timer.Dispose(); }
-		}
-
-		static bool Knopf(Form f, DialogResult dr)
-		{
-			return ((Button[])f.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f))
-				.Any(b => b != null && b.DialogResult == dr);
 		}
 
 		// ---------- Reflexion ----------
