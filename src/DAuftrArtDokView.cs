@@ -33,7 +33,7 @@ namespace CRRUN12
 
 			Panel panUnten = new Panel();
 			panUnten.Dock = DockStyle.Bottom;
-			panUnten.Height = 40;
+			panUnten.Size = new Size(600, 40);
 			Button btnOK = new Button();
 			btnOK.Name = "btnOK";
 			btnOK.Text = "OK";

@@ -31,7 +31,7 @@ namespace CRRUN12
 
 			Panel panUnten = new Panel();
 			panUnten.Dock = DockStyle.Bottom;
-			panUnten.Height = 40;
+			panUnten.Size = new Size(560, 40);
 			Button btnSchliessen = new Button();
 			btnSchliessen.Name = "btnSchliessen";
 			btnSchliessen.Text = "Schließen";

@@ -47,7 +47,7 @@ namespace CRRUN12
 
 			Panel panUnten = new Panel();
 			panUnten.Dock = DockStyle.Bottom;
-			panUnten.Height = 40;
+			panUnten.Size = new Size(560, 40);
 			Button btnOK = new Button();
 			btnOK.Name = "btnOK";
 			btnOK.Text = "OK";
