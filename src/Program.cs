@@ -21,10 +21,7 @@ namespace CRRUN12
 			Application.Run(new Form1(bNurStarten));
 		}
 	}
-}
 
-namespace CRRUN12
-{
 	public partial class Form1
 	{
 		bool bLoadAufgerufen, bNachLoadVerborgen;

@@ -162,7 +162,7 @@ namespace CRRUN12
                 IDbCommand Cmd = Conn.CreateCommand();
                 Cmd.CommandText = string.Format(sSelectString, sMarke);
                 IDbDataParameter P = Cmd.CreateParameter();
-                P.ParameterName = (sMarke == "@" ? "@" : "") + sParamName;
+                P.ParameterName = sMarke == "@" ? "@" + sParamName : sParamName;
                 P.Value = oWert;
                 Cmd.Parameters.Add(P);
                 DataTable T = new DataTable();
