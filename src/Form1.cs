@@ -352,9 +352,9 @@ namespace CRRUN12
 			sFormelMonatVon,
 			sFormelMonatBis;
 
-		string sUpdatePath;
+		string sUpdatePath = "";
 		/// <summary>
-		/// bNachUpdatenGefragt starts as false. sUpdatePath starts as null.
+		/// bNachUpdatenGefragt starts as false. sUpdatePath starts empty until a job reads it.
 		/// </summary>
 		bool bNachUpdatenGefragt;
 

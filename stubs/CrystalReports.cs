@@ -21,7 +21,8 @@ namespace CrystalDecisions.CrystalReports.Engine
 		public DataDefinition DataDefinition { get { return oDataDefinition; } }
 		public Database Database { get { return oDatabase; } }
 		public ParameterFields ParameterFields { get { return oParameterFields; } }
-		// Die Druckoptionen bleiben beim Laden eines anderen Reports erhalten (sie werden vor dem Laden gesetzt).
+		// Schacht und Drucker bleiben beim Laden eines anderen Reports erhalten (sie werden vor dem Laden gesetzt);
+		// die Ausrichtung wird die im Report gespeicherte (das Textformat speichert keine: DefaultPaperOrientation).
 		public PrintOptions PrintOptions { get { return oPrintOptions; } }
 
 		/// <summary>Lädt die Report-Datei; eine fehlende Datei wirft, der Report ist dann nicht geladen.</summary>
@@ -34,6 +35,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 				oDataDefinition = new DataDefinition();
 				oDatabase = new Database();
 				oParameterFields = new ParameterFields();
+				oPrintOptions.PaperOrientation = PaperOrientation.DefaultPaperOrientation;
 				if (!File.Exists(value))
 				{
 					throw new FileNotFoundException("Laden des Reports fehlgeschlagen: Datei '" + value + "' nicht gefunden.", value);

@@ -35,9 +35,15 @@ namespace CRRUN12.Tests
 			DbJob(1, 0, Report("Table ADRESSEN"), "Drucker/Name", "HP Buero", "Drucker/AnzahlKopien", "2",
 				"Drucker/VonSeite", "1", "Drucker/BisSeite", "3", "Drucker/Schacht", "3", "Drucker/QuerFormat", "true",
 				"Dokument/Erzeugen", "true", "PDF/Name", pdf, "Adresse/AdrNr", "42");
+			// ein zweiter Druckjob hochkant in derselben Warteschlange: die Ausrichtung des Reports, nicht die des ersten
+			string zweiter = Report("Table ADRESSEN");
+			DbJob(2, 0, zweiter, "Drucker/Name", "HP Buero", "Dokument/Erzeugen", "false");
 			Starte();
 
-			string spool = EinzigeDatei("spool");
+			string[] spools = Dateien("spool").Select(File.ReadAllText).ToArray();
+			Assert.Equal(2, spools.Length);
+			Assert.Contains("Ausrichtung: DefaultPaperOrientation", Assert.Single(spools, s => s.Contains(zweiter)));
+			string spool = Assert.Single(spools, s => !s.Contains(zweiter));
 			Assert.Contains("Format: Druck", spool);
 			Assert.Contains("Kopien: 2", spool);
 			Assert.Contains("Seiten: 1-3", spool);
@@ -128,7 +134,8 @@ namespace CRRUN12.Tests
 		[Fact]
 		public void EMail_MapiSendetMitKopieBlindkopieUndAnhangOhneDialog()
 		{
-			Form1 f = MailJob(3);
+			// PDF/Name ohne ".pdf": angehängt wird die Datei, die das Senden schreibt
+			Form1 f = MailJob(3, "PDF/Name", Path.ChangeExtension(Pdf, null));
 			Klick(f, "rbMAPI");
 			Feld<ComboBox>(f, "cboEMailCC").Text = "chef@example.com";
 			Feld<ComboBox>(f, "cboEMailBCC").Text = "archiv@example.com";

@@ -149,9 +149,12 @@ namespace CRRUN12.Tests
 		{
 			// kein AUTOUP.EXE im Ordner: ein Start würde werfen, statt den Testprozess zu ersetzen
 			string ordner = Path.Combine(Ordner, "update");
+			Klick(Starte(true), "nachUpdateSuchenToolStripMenuItem");
+			Assert.Contains("nicht angegeben", Assert.Single(Meldungen));
+
 			DbJob(1, 1, Report("Table ADRESSEN"), "Report/UpdatePath", ordner);
 			Form1 f = Starte();
-			Assert.Empty(Meldungen);
+			Assert.Single(Meldungen);
 
 			Klick(f, "nachUpdateSuchenToolStripMenuItem");
 			Assert.Contains("nicht vorhanden", Meldungen.Last());
