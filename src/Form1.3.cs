@@ -788,8 +788,8 @@ namespace CRRUN12
 					}
 
 					lBoxEMailAnhang.Items.Clear();
-					// The PDF that the e-mail send writes (with ".pdf" appended as there) is the default mail attachment.
-					lBoxEMailAnhang.Items.Add(sExportFileName.IndexOf(".pdf") < 0 ? sExportFileName + ".pdf" : sExportFileName);
+					// The export file name is the default mail attachment.
+					lBoxEMailAnhang.Items.Add(sExportFileName);
 					listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Anhang wurde eingetragen...");
 
 					listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Anzahl Kopien: " + Convert.ToString(iKopien));

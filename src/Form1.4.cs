@@ -466,7 +466,13 @@ namespace CRRUN12
             // The extension test is case-sensitive and matches ".pdf" anywhere in the path, so a
             // name ending in ".PDF" gets a second extension and a folder containing ".pdf" gets
             // none.
-            if (sExportFileName.IndexOf(".pdf") < 0) sExportFileName = sExportFileName + ".pdf";
+            // The default attachment follows the name, so the mail carries the file written below.
+            if (sExportFileName.IndexOf(".pdf") < 0)
+            {
+                int iAnhang = lBoxEMailAnhang.Items.IndexOf(sExportFileName);
+                sExportFileName = sExportFileName + ".pdf";
+                if (iAnhang >= 0) lBoxEMailAnhang.Items[iAnhang] = sExportFileName;
+            }
 
             // Exportieren nach Datei
             ExportOptions objExportOptions_PDF;
