@@ -203,6 +203,7 @@ namespace CRRUN12
 						Close();
 					}
 				}
+				return;
 			}
 
 			strAliasName = cl_blio.GetRegistryString(path_ini,"Report","Alias","");
@@ -496,14 +497,14 @@ namespace CRRUN12
 			// Sql-Datenbank-Typ wird gebraucht für Datumsabfragen etc.
 			GlobaleVariablen.SqlDatenbankTyp = sSQLServerType;
 			// The server-date expression depends on the database type. MYSQL gets curdate(), MSSQL
-			// and ORACLE get GETDATE(), and any other type leaves the previous value in place.
+			// gets GETDATE(), ORACLE gets SYSDATE, and any other type leaves the previous value in place.
 			if (GlobaleVariablen.SqlDatenbankTyp == "MSSQL")
 			{
 				GlobaleVariablen.sSQLGetServerDate = "GETDATE()";
 			}
 			if (GlobaleVariablen.SqlDatenbankTyp == "ORACLE")
 			{
-                GlobaleVariablen.sSQLGetServerDate = "GETDATE()";
+                GlobaleVariablen.sSQLGetServerDate = "SYSDATE";
 			}
 			if (GlobaleVariablen.SqlDatenbankTyp == "MYSQL")
 			{
@@ -570,7 +571,7 @@ namespace CRRUN12
 				}
 				else
 				{
-					MessageBox.Show("CRRUN12 Version " + GlobaleVariablen.sProgVersion + " meldet einen Fehler:\n\nEs konnte keine Verbindung zum Server hergestellt werden,\nder Report kann nicht ausgeführt werden!\nBitte vom Adminstrator im Programm (Datei-->Admin-Option-->Datenbank-Parameter) prüfen lassen.\n\nConnectionString:\n" + GlobaleVariablen.sConnectionString);
+					MessageBox.Show("CRRUN12 Version " + GlobaleVariablen.sProgVersion + " meldet einen Fehler:\n\nEs konnte keine Verbindung zum Server hergestellt werden,\nder Report kann nicht ausgeführt werden!\nBitte vom Adminstrator im Programm (Datei-->Admin-Option-->Datenbank-Parameter) prüfen lassen.");
 				}
 				// On connection failure the queue is reset and the job is marked finished before
 				// returning, so no report is loaded.
@@ -803,7 +804,8 @@ namespace CRRUN12
 
 			listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Druckerschächte abrufen...");
 			// The trays are filled before the change handler is attached, so filling the combo
-			// does not trigger it.
+			// does not trigger it; a handler from an earlier job in this window is removed first.
+			cboSchacht.SelectedIndexChanged -= new System.EventHandler(cboSchacht_SelectedIndexChanged);
 			Fill_cboSchacht_Items();
 			cboSchacht.SelectedIndexChanged +=new System.EventHandler(cboSchacht_SelectedIndexChanged);
 			listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Druckerschächte abgerufen...");
@@ -1031,6 +1033,7 @@ namespace CRRUN12
 									Close();
 								}
 							}
+							return;
 						}
 
 						ExportOptions myDiskFileDestinationOptions = new ExportOptions();
@@ -1263,7 +1266,7 @@ namespace CRRUN12
                         }
                         if (oDlg.cboExportFormat.SelectedIndex == 2)
                         {
-                            oDlg.tboxDateiName.Text = oDlg.tboxDateiName.Text + ".xlx";
+                            oDlg.tboxDateiName.Text = oDlg.tboxDateiName.Text + ".xls";
                         }
                         if (oDlg.cboExportFormat.SelectedIndex == 3)
                         {
@@ -1349,8 +1352,8 @@ namespace CRRUN12
                     finally
                     {
                         SetFlagDassVorgangBeendet(iJOBNR_Aktuell);
+                        oDlg.Dispose();
                     }
-                    oDlg.Dispose();
 					if (bNichtCloseWennFertig)
 					{
 						MinimizeWindow();
@@ -1421,15 +1424,14 @@ namespace CRRUN12
 
 						reportDocument1.ExportToDisk(myDiskFileDestinationOptions.ExportFormatType, sExportFileName);
 
-						// A link is written for each of these two references that is set, so a job
-						// with both set calls SchreibeDokumentVerkn twice with identical
-						// arguments.
+						// A link is written when one of these two references is set; the row carries
+						// both, so a job with both set writes it once.
 						if (iD_BEZUG_FER_TABKALK_KO > 0)
 						{
 							// 04.06.09 Parameter vertauscht, damit ein PDF-Dokument auf der Adressverwaltung erhalten bleibt
 							cl_blio.SchreibeDokumentVerkn(iAdrNr,sAdrKurzname,iBezugFormular,1,iAuftrNr,iRechNr,iBestNr,iD_BEZUG_FER_TABKALK_KO,iD_BEZUG_KOTRNR,Path.GetDirectoryName(sExportFileName) + "\\",Path.GetFileNameWithoutExtension(sExportFileName) + ".pdf",sBetreff,"",strKurzname,iD_BEZUG_REPAUFTRNR);
 						}
-						if (iD_BEZUG_KOTRNR > 0)
+						else if (iD_BEZUG_KOTRNR > 0)
 						{
 							// 04.06.09 Parameter vertauscht, damit ein PDF-Dokument auf der Adressverwaltung erhalten bleibt
 							cl_blio.SchreibeDokumentVerkn(iAdrNr,sAdrKurzname,iBezugFormular,1,iAuftrNr,iRechNr,iBestNr,iD_BEZUG_FER_TABKALK_KO,iD_BEZUG_KOTRNR,Path.GetDirectoryName(sExportFileName) + "\\",Path.GetFileNameWithoutExtension(sExportFileName) + ".pdf",sBetreff,"",strKurzname,iD_BEZUG_REPAUFTRNR);

@@ -25,6 +25,7 @@ namespace CRRUN12
                     lBoxEMailAnhang.Items.Add(R.Cells["PFADNAME"].Value.ToString().Trim() + R.Cells["DATEINAME"].Value.ToString().Trim());
                 }
             }
+            D.Dispose();
         }
 
         private void crViewer_ViewZoom(object source, CrystalDecisions.Windows.Forms.ZoomEventArgs e)
@@ -132,6 +133,7 @@ namespace CRRUN12
                 {
                     lboxEMailMessage.Items.Add("Fehler bei Einlesen: " + eE.Message);
                     System.Windows.Forms.MessageBox.Show("Fehler bei Einlesen: " + eE.Message);
+                    return;
                 }
 
                 // LOGIN-Infos für Report
@@ -187,6 +189,7 @@ namespace CRRUN12
                         MinimizeWindow();
                     else
                         this.Close();
+                    return;
                 }
 
                 try

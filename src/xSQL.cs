@@ -195,15 +195,17 @@ namespace CRRUN12
                 {
                     SQLConnection.Open();
                     SQLAdapter.Fill(DataTable1);
-                    // On a provider error Close is skipped and the connection stays open, and the
-                    // returned table may be empty or partly filled.
-                    SQLConnection.Close();
                 }
                 catch (SqlException Err)
                 {
                     // Only SqlException is caught; other exceptions, such as a malformed
-                    // connection string, reach the caller.
+                    // connection string, reach the caller. On a provider error the returned
+                    // table may be empty or partly filled.
                     MessageBox.Show(Err.Message);
+                }
+                finally
+                {
+                    SQLConnection.Close();
                 }
             }
             if (GlobaleVariablen.SqlDatenbankTyp == "MYSQL")
@@ -215,11 +217,14 @@ namespace CRRUN12
                 {
                     MYSQLConnection.Open();
                     MYSQLAdapter.Fill(DataTable1);
-                    MYSQLConnection.Close();
                 }
                 catch (MySqlException Err)
                 {
                     MessageBox.Show(Err.Message);
+                }
+                finally
+                {
+                    MYSQLConnection.Close();
                 }
             }
             if (GlobaleVariablen.SqlDatenbankTyp == "ORACLE")
@@ -231,11 +236,14 @@ namespace CRRUN12
                 {
                     ORACLEConnection.Open();
                     ORACLEAdapter.Fill(DataTable1);
-                    ORACLEConnection.Close();
                 }
                 catch (OracleException Err)
                 {
                     MessageBox.Show(Err.Message);
+                }
+                finally
+                {
+                    ORACLEConnection.Close();
                 }
             }
 

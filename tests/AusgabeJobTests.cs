@@ -31,19 +31,21 @@ namespace CRRUN12.Tests
 		[Fact]
 		public void Druckjob_SchreibtSpoolMitKopienSeitenSchachtUndDokument()
 		{
-			string pdf = Path.Combine(Ordner, "dok", "rechnung.pdf");
-			DbJob(1, 0, Report("Table ADRESSEN"), "Drucker/Name", "HP Buero", "Drucker/AnzahlKopien", "2",
+			string pdf = Path.Combine(Ordner, "dok", "rechnung.pdf"), erster = Report("Table ADRESSEN");
+			DbJob(1, 0, erster, "Drucker/Name", "HP Buero", "Drucker/AnzahlKopien", "2",
 				"Drucker/VonSeite", "1", "Drucker/BisSeite", "3", "Drucker/Schacht", "3", "Drucker/QuerFormat", "true",
 				"Dokument/Erzeugen", "true", "PDF/Name", pdf, "Adresse/AdrNr", "42");
 			// ein zweiter Druckjob hochkant in derselben Warteschlange: die Ausrichtung des Reports, nicht die des ersten
 			string zweiter = Report("Table ADRESSEN");
 			DbJob(2, 0, zweiter, "Drucker/Name", "HP Buero", "Dokument/Erzeugen", "false");
+			// ein dritter mit Dokument, aber ohne Dateinamen: gedruckt, eine Meldung, der Job endet dort
+			DbJob(3, 0, Report("Table ADRESSEN"), "Drucker/Name", "HP Buero");
 			Starte();
 
 			string[] spools = Dateien("spool").Select(File.ReadAllText).ToArray();
-			Assert.Equal(2, spools.Length);
+			Assert.Equal(3, spools.Length);
 			Assert.Contains("Ausrichtung: DefaultPaperOrientation", Assert.Single(spools, s => s.Contains(zweiter)));
-			string spool = Assert.Single(spools, s => !s.Contains(zweiter));
+			string spool = Assert.Single(spools, s => s.Contains(erster));
 			Assert.Contains("Format: Druck", spool);
 			Assert.Contains("Kopien: 2", spool);
 			Assert.Contains("Seiten: 1-3", spool);
@@ -54,7 +56,8 @@ namespace CRRUN12.Tests
 			object[] zeile = Assert.Single(Sql("SELECT D_BEZUG_ADRNR, D_DATEINAME FROM dokument"));
 			Assert.Equal(42, Convert.ToInt32(zeile[0]));
 			Assert.Equal("rechnung.pdf", zeile[1]);
-			Assert.Empty(Meldungen);
+			Assert.Contains("Dateiname dazu fehlt", Assert.Single(Meldungen));
+			Assert.Equal("0", Wert(@"CRRUN12\COUNTER", "JOBNR_MAX"));
 		}
 
 		// ---------- 3. Vorschau ----------
@@ -229,17 +232,15 @@ namespace CRRUN12.Tests
 		// ---------- 8. PDF ----------
 
 		[Fact]
-		public void PdfJob_SchreibtPdfUndDokumentZeilenFuerKalkulationUndKostentraeger()
+		public void PdfJob_SchreibtPdfUndEineDokumentZeileFuerKalkulationUndKostentraeger()
 		{
 			string pdf = Path.Combine(Ordner, "kalk.pdf");
 			DbJob(1, 4, Report("Table ADRESSEN"), "PDF/Name", pdf, "Adresse/AdrNr", "42", "Adresse/FertKalkNrID", "7", "Adresse/KoTrNr", "9");
 			Starte();
 
 			Assert.Contains("Format: PortableDocFormat", File.ReadAllText(pdf));
-			var zeilen = Sql("SELECT D_BEZUG_ADRNR, D_BEZUG_FER_TABKALK_KO, D_BEZUG_KOTRNR, D_DATEINAME FROM dokument");
-			Assert.Equal(2, zeilen.Count);
-			foreach (object[] z in zeilen)
-				Assert.Equal(new object[] { 42, 7, 9, "kalk.pdf" }, new object[] { Convert.ToInt32(z[0]), Convert.ToInt32(z[1]), Convert.ToInt32(z[2]), z[3] });
+			object[] z = Assert.Single(Sql("SELECT D_BEZUG_ADRNR, D_BEZUG_FER_TABKALK_KO, D_BEZUG_KOTRNR, D_DATEINAME FROM dokument"));
+			Assert.Equal(new object[] { 42, 7, 9, "kalk.pdf" }, new object[] { Convert.ToInt32(z[0]), Convert.ToInt32(z[1]), Convert.ToInt32(z[2]), z[3] });
 			Assert.Equal("0", Wert(@"CRRUN12\COUNTER", "JOBNR_MAX"));
 		}
 

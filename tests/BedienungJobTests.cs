@@ -20,6 +20,12 @@ namespace CRRUN12.Tests
 			Assert.Equal("0", Wert(@"CRRUN12\COUNTER", "JOBNR_MAX"));
 			Assert.Null(Wert(@"CRRUN12_1\Ausgabe", "Ziel"));
 			Assert.Same(Feld<object>(f, "tabPageKonfig2"), Feld<dynamic>(f, "TabControlMain").SelectedPage);
+
+			// ohne Admin-Rechte nennt die Meldung die Verbindungszeichenfolge mit dem Passwort nicht
+			Meldungen.Clear();
+			DbJob(1, 4, Report("Table ADRESSEN"), "Report/Passwort", "falsch", "PDF/Name", pdf);
+			Starte();
+			Assert.DoesNotContain("falsch", Assert.Single(Meldungen, m => m.Contains("keine Verbindung zum Server")));
 		}
 
 		[Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using CrystalDecisions.CrystalReports.Engine;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace CRRUN12.Tests
@@ -69,7 +70,8 @@ namespace CRRUN12.Tests
 			DbJob(1, 4, "", "PDF/Name", Pdf(1));
 			StarteBegrenzt();
 
-			Assert.Contains("Report-Name fehlt", Meldungen[0]);
+			// der Job endet bei der Meldung
+			Assert.Contains("Report-Name fehlt", Assert.Single(Meldungen));
 			Assert.False(File.Exists(Pdf(1)));
 			Assert.Equal(new[] { "0", "0", "0" }, Zaehlerstand());
 			// der nächste Job des Aufrufers (wieder Nummer 1) läuft
@@ -91,6 +93,7 @@ namespace CRRUN12.Tests
 			// ORACLE: nur die Datenquelle, ohne Datenbank
 			Assert.Equal("Data Source=ora1;User ID=u1;Password=p1", Verbindungstext("Report/DatenbankArt", "ORACLE",
 				"Report/Server", "ora1", "Report/User", "u1", "Report/Passwort", "p1"));
+			Assert.Equal("SYSDATE", GlobaleVariablen.sSQLGetServerDate);
 		}
 
 		[Fact]
@@ -241,13 +244,24 @@ namespace CRRUN12.Tests
 			Registry("Options", "Klein", "false");
 			Assert.False(b.GetRegistryBool("Options", "Aus", true));
 			Assert.True(b.GetRegistryBool("Options", "Klein", false));
-			Assert.True(b.GetRegistryBool("Options", "Fehlt", false));
+			Assert.False(b.GetRegistryBool("Options", "Fehlt", false));
 			Assert.False(b.GetRegistryBool("GibtEsNicht", "Aus", false));
 			Assert.True(b.GetRegistryBool("GibtEsNicht", "Aus", true));
 			b.SetRegistryBool("Options", "Gespeichert", false);
 			Assert.False(b.GetRegistryBool("Options", "Gespeichert", true));
 
+			// Spaltenstruktur aus der Registry: jede Spalte der Tabelle, auch die letzte
+			var dt = new System.Data.DataTable();
+			dt.Columns.Add("A");
+			dt.Columns.Add("B");
+			Registry("Spalten", "Feldname0", "A");
+			Registry("Spalten", "Feldname1", "B");
+			var ts = new DataGridTableStyle();
+			Assert.True(b.GetDataGridSpaltenStruktur(ts, dt, new DataGrid(), "Spalten"));
+			Assert.Equal(new[] { "A", "B" }, ts.GridColumnStyles.Cast<DataGridColumnStyle>().Select(c => c.MappingName));
+
 			string typ = GlobaleVariablen.SqlDatenbankTyp;
+			var kultur = Thread.CurrentThread.CurrentCulture;
 			try
 			{
 				GlobaleVariablen.SqlDatenbankTyp = "MYSQL";
@@ -260,8 +274,15 @@ namespace CRRUN12.Tests
 				GlobaleVariablen.SqlDatenbankTyp = "MSSQL";
 				Assert.Equal(@"'a\b'", b.GetSQLString(@"a\b"));
 				Assert.Equal("'01.01.1900'", b.GetSQLDate(new DateTime(1900, 1, 1)));
+				// Zahlen mit Dezimalpunkt, auch wenn die Kultur ein Komma nimmt
+				Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				Assert.Equal("1.5", b.GetSQLFloat(1.5));
 			}
-			finally { GlobaleVariablen.SqlDatenbankTyp = typ; }
+			finally
+			{
+				GlobaleVariablen.SqlDatenbankTyp = typ;
+				Thread.CurrentThread.CurrentCulture = kultur;
+			}
 		}
 
 		[Fact]
@@ -293,7 +314,11 @@ namespace CRRUN12.Tests
 				Assert.False(b.CheckParam("TESTP", "V1"));
 				Assert.False(b.CheckParam("Fehlt", "1"));
 
+				// ein Pool mit einer Verbindung: bliebe sie nach dem Schreiben offen, bekäme das nächste Open keine
+				GlobaleVariablen.sConnectionString = Verbindung + ";Max Pool Size=1;Connection Timeout=2";
 				Assert.True(b.SetParamInt1("TestP", "V1", 99));
+				using (var c = new MySqlConnection(GlobaleVariablen.sConnectionString))
+					c.Open();
 				Assert.Equal(99, b.GetParamInt1("testp", "v1", 0));
 			}
 			finally

@@ -351,6 +351,10 @@ namespace CRRUN12.xBib
 						System.Windows.Forms.MessageBox.Show(exp.Message);
 						return false;
 					}
+					finally
+					{
+						sqlConnection.Close();
+					}
 				}
 				case "MYSQL":
 				{
@@ -373,6 +377,10 @@ namespace CRRUN12.xBib
 					{
 						System.Windows.Forms.MessageBox.Show(exp.Message);
 						return false;
+					}
+					finally
+					{
+						mySqlConnection.Close();
 					}
 				}
 				case "ORACLE":
@@ -397,6 +405,10 @@ namespace CRRUN12.xBib
 						System.Windows.Forms.MessageBox.Show(exp.Message);
 						return false;
 					}
+					finally
+					{
+						oracleConnection.Close();
+					}
 				}
 			}
 			return false;
@@ -405,8 +417,7 @@ namespace CRRUN12.xBib
 
 		public void SchreibeDruckWarteSchlange(int iNummer, int iPrintArt)
 		{
-			// The print type is always written as 1. iPrintArt is not used in the statement.
-			string sqlStmt = "INSERT INTO PRINTJOBS (NUMMER,PRINTART,EINGANGSUSER) values (" + GetSQLInt(iNummer) + ",1," + GetSQLString(GlobaleVariablen.sUserKurzname) + ")";
+			string sqlStmt = "INSERT INTO PRINTJOBS (NUMMER,PRINTART,EINGANGSUSER) values (" + GetSQLInt(iNummer) + "," + GetSQLInt(iPrintArt) + "," + GetSQLString(GlobaleVariablen.sUserKurzname) + ")";
 			if (GlobaleVariablen.SqlDatenbankTyp == "MSSQL")
 			{
 				SqlCommand sqlCommand = new SqlCommand();
@@ -431,6 +442,10 @@ namespace CRRUN12.xBib
 				{
 					System.Windows.Forms.MessageBox.Show("Allgemeiner Fehler beim Eintrag in die Druckwarteschlange:\n" + exp.Message);
 				}
+				finally
+				{
+					sqlConnection.Close();
+				}
 			}
 			if (GlobaleVariablen.SqlDatenbankTyp == "MYSQL")
 			{
@@ -454,6 +469,10 @@ namespace CRRUN12.xBib
 				{
 					System.Windows.Forms.MessageBox.Show("Allgemeiner Fehler beim Eintrag in die Druckwarteschlange:\n" + exp.Message);
 				}
+				finally
+				{
+					mySqlConnection.Close();
+				}
 			}
 			if (GlobaleVariablen.SqlDatenbankTyp == "ORACLE")
 			{
@@ -476,6 +495,10 @@ namespace CRRUN12.xBib
 				catch (Exception exp)
 				{
 					System.Windows.Forms.MessageBox.Show("Allgemeiner Fehler beim Eintrag in die Druckwarteschlange:\n" + exp.Message);
+				}
+				finally
+				{
+					mySqlConnection.Close();
 				}
 			}
 		}
@@ -537,6 +560,10 @@ namespace CRRUN12.xBib
 				{
 					System.Windows.Forms.MessageBox.Show("Allgemeiner Fehler:\n" + exp.Message);
 				}
+				finally
+				{
+					sqlConnection.Close();
+				}
 			}
 			if (GlobaleVariablen.SqlDatenbankTyp == "MYSQL")
 			{
@@ -557,6 +584,10 @@ namespace CRRUN12.xBib
 				{
 					System.Windows.Forms.MessageBox.Show("Allgemeiner Fehler:\n" + exp.Message);
 				}
+				finally
+				{
+					mySqlConnection.Close();
+				}
 			}
 			if (GlobaleVariablen.SqlDatenbankTyp == "ORACLE")
 			{
@@ -576,6 +607,10 @@ namespace CRRUN12.xBib
 				catch (Exception exp)
 				{
 					System.Windows.Forms.MessageBox.Show("Allgemeiner Fehler:\n" + exp.Message);
+				}
+				finally
+				{
+					mySqlConnection.Close();
 				}
 			}
 		}
@@ -751,11 +786,14 @@ namespace CRRUN12.xBib
 			{
 				try
 				{
-					// Only the exact text "False" gives false. Any other value, including a
-					// missing one, gives true. bDefault is used only when the key is missing or
-					// the read throws.
+					// Only the exact text "False" gives false. Any other stored value gives true.
+					// bDefault is used when the key or the value is missing or the read throws.
 					sRet = (string)key.GetValue(sValueName);
-					if (sRet == "False")
+					if (sRet == null)
+					{
+						bRetVal = bDefault;
+					}
+					else if (sRet == "False")
 					{
 						bRetVal = false;
 					}
@@ -912,7 +950,7 @@ namespace CRRUN12.xBib
 			string sReturn = "0";
 			try
 			{
-				sReturn = fWert.ToString();
+				sReturn = fWert.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch
 			{
@@ -993,7 +1031,7 @@ namespace CRRUN12.xBib
 			if (GetRegistryString(sRegistryString, "Feldname0", "") != "")
 			{
 				//für alle Spalten in der Registry... Spaltenstruktur neu aufbauen.
-				for (int i = 0; i < dt.Columns.Count - 1; i++)
+				for (int i = 0; i < dt.Columns.Count; i++)
 				{
 					DataGridColumnStyle yc = new DataGridTextBoxColumn();
 					yc.MappingName = GetRegistryString(sRegistryString, "Feldname" + i.ToString(), "");
@@ -1047,9 +1085,9 @@ namespace CRRUN12.xBib
 				str.Append(lv.Columns[spa].Text);
 				str.Append("\t");
 			}
-			// Every header and row ends with "\n\r", and every cell, including the last, is
+			// Every header and row ends with "\r\n", and every cell, including the last, is
 			// followed by a tab.
-			str.Append("\n\r");
+			str.Append("\r\n");
 
 			// Dann der Inhalt
 			for (int row = 0; row < lv.Items.Count; row++)
@@ -1061,7 +1099,7 @@ namespace CRRUN12.xBib
 					str.Append(lv.Items[row].SubItems[col].Text);
 					str.Append("\t");
 				}
-				str.Append("\n\r");
+				str.Append("\r\n");
 			}
 
 			Clipboard.SetText(str.ToString());
