@@ -83,7 +83,7 @@ namespace CRRUN12
 
         private void btnConnect_Click(object sender, EventArgs e)
         {
-            string strServerVersion = "";
+            string sSprache = "";
 
             xBib.Biblio O = new xBib.Biblio();
 
@@ -96,14 +96,14 @@ namespace CRRUN12
                 labMessage.Text = "Verbindung zum Server wird aufgebaut...";
                 listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Verbindung zum Server wird aufgebaut...");
 
-                strServerVersion = O.GetParamText1("Sprache", "1", "-");
+                sSprache = O.GetParamText1("Sprache", "1", "-");
             }
             catch
             {
-                strServerVersion = "-";
+                sSprache = "-";
             }
 
-            if (strServerVersion == "-")
+            if (sSprache == "-")
             {
                 System.Windows.Forms.MessageBox.Show("Es konnte keine Verbindung zum Server hergestellt werden,\nder Report kann nicht ausgeführt werden!\nBitte im Programm (Datei-->Admin-Option-->Datenbank-Parameter) prüfen.\n\nSie können nun im Fenster der Konfiguration die aktuellen Einstellungen kontrollieren.");
                 listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Verbindung zum Server fehlgeschlagen... ");
@@ -182,9 +182,9 @@ namespace CRRUN12
                     crViewer.ReportSource = reportDocument1;
                     listViewProt.Items.Add(System.DateTime.Now.ToLongTimeString() + "-Vorschau gestartet");
                 }
-                catch (Exception eteest)
+                catch (Exception ex)
                 {
-                    System.Windows.Forms.MessageBox.Show("Fehler beim Zuweisen der Report-Source:\n\n" + eteest.Message, "CRRUN12");
+                    System.Windows.Forms.MessageBox.Show("Fehler beim Zuweisen der Report-Source:\n\n" + ex.Message, "CRRUN12");
                     if (bNichtCloseWennFertig)
                         MinimizeWindow();
                     else
@@ -284,7 +284,7 @@ namespace CRRUN12
             this.TopMost = false;
         }
 
-        private void tabControl2_SelectedPageChanged(object sender, LidorSystems.IntegralUI.ObjectEventArgs e)
+        private void TabControlMain_SelectedPageChanged(object sender, LidorSystems.IntegralUI.ObjectEventArgs e)
         {
             if (TabControlMain.SelectedPage == tabPageEMail2)
             {

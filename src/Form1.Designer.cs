@@ -293,7 +293,7 @@ namespace CRRUN12
 			this.TabControlMain.Name = "TabControlMain";
 			this.TabControlMain.SelectedPage = this.tabPageWelcome2;
 			this.TabControlMain.Size = new System.Drawing.Size(1000, 700);
-			this.TabControlMain.SelectedPageChanged += new LidorSystems.IntegralUI.ObjectEventHandler(this.tabControl2_SelectedPageChanged);
+			this.TabControlMain.SelectedPageChanged += new LidorSystems.IntegralUI.ObjectEventHandler(this.TabControlMain_SelectedPageChanged);
 			this.TabControlMain.KeyDown += new System.Windows.Forms.KeyEventHandler(this.TabControlMain_KeyDown);
 			//
 			// tabPageWelcome2

@@ -477,12 +477,12 @@ namespace CRRUN12.xBib
 			if (GlobaleVariablen.SqlDatenbankTyp == "ORACLE")
 			{
 				OracleCommand oracleCommand = new OracleCommand();
-				OracleConnection mySqlConnection = new OracleConnection(GlobaleVariablen.sConnectionString);
+				OracleConnection oracleConnection = new OracleConnection(GlobaleVariablen.sConnectionString);
 				try
 				{
-					oracleCommand.Connection = mySqlConnection;
+					oracleCommand.Connection = oracleConnection;
 					oracleCommand.CommandText = sqlStmt;
-					mySqlConnection.Open();
+					oracleConnection.Open();
 					oracleCommand.ExecuteNonQuery();
 
 					this.ShowMessage("Der Druckauftrag wurde mit der Nummer <b>" + iNummer.ToString() + "</b> in die Druckwarteschlange eingetragen."
@@ -498,7 +498,7 @@ namespace CRRUN12.xBib
 				}
 				finally
 				{
-					mySqlConnection.Close();
+					oracleConnection.Close();
 				}
 			}
 		}
@@ -592,12 +592,12 @@ namespace CRRUN12.xBib
 			if (GlobaleVariablen.SqlDatenbankTyp == "ORACLE")
 			{
 				OracleCommand oracleCommand = new OracleCommand();
-				OracleConnection mySqlConnection = new OracleConnection(GlobaleVariablen.sConnectionString);
+				OracleConnection oracleConnection = new OracleConnection(GlobaleVariablen.sConnectionString);
 				try
 				{
-					oracleCommand.Connection = mySqlConnection;
+					oracleCommand.Connection = oracleConnection;
 					oracleCommand.CommandText = sqlStmt;
-					mySqlConnection.Open();
+					oracleConnection.Open();
 					oracleCommand.ExecuteNonQuery();
 				}
 				catch (OracleException exp)
@@ -610,7 +610,7 @@ namespace CRRUN12.xBib
 				}
 				finally
 				{
-					mySqlConnection.Close();
+					oracleConnection.Close();
 				}
 			}
 		}
@@ -1033,14 +1033,14 @@ namespace CRRUN12.xBib
 				//für alle Spalten in der Registry... Spaltenstruktur neu aufbauen.
 				for (int i = 0; i < dt.Columns.Count; i++)
 				{
-					DataGridColumnStyle yc = new DataGridTextBoxColumn();
-					yc.MappingName = GetRegistryString(sRegistryString, "Feldname" + i.ToString(), "");
-					yc.HeaderText = GetRegistryString(sRegistryString, "Titel" + i.ToString(), yc.MappingName);
+					DataGridColumnStyle spalte = new DataGridTextBoxColumn();
+					spalte.MappingName = GetRegistryString(sRegistryString, "Feldname" + i.ToString(), "");
+					spalte.HeaderText = GetRegistryString(sRegistryString, "Titel" + i.ToString(), spalte.MappingName);
 					// 50 is the default column width when no Breite entry exists.
-					yc.Width = GetRegistryInt(sRegistryString, "Breite" + i.ToString(), 50);
+					spalte.Width = GetRegistryInt(sRegistryString, "Breite" + i.ToString(), 50);
 					try
 					{
-						ts.GridColumnStyles.Add(yc);
+						ts.GridColumnStyles.Add(spalte);
 					}
 					catch (Exception exp)
 					{
