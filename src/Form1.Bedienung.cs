@@ -143,7 +143,6 @@ namespace CRRUN12
                     TableLogOnInfo OInfo;
                     foreach (Table T in reportDocument1.Database.Tables)
                     {
-                        OInfo = new CrystalDecisions.Shared.TableLogOnInfo();
                         OInfo = (TableLogOnInfo)T.LogOnInfo.Clone();
 
                         if (GlobaleVariablen.SqlDatenbankTyp != "ORACLE")
@@ -424,12 +423,7 @@ namespace CRRUN12
                 return;
             }
 
-            bool bFlag = false;
-
-            if (System.IO.Directory.Exists(sUpdatePath))
-                bFlag = true;
-
-            if (!bFlag)
+            if (!System.IO.Directory.Exists(sUpdatePath))
             {
                 if (bMeldungZeigen)
                 {

@@ -600,9 +600,6 @@ namespace CRRUN12
                     panEMailMessage.Visible = true;
                     lboxEMailMessage.Items.Clear();
                     lboxEMailMessage.Items.Add("Starte Outlook...");
-                    // A second ApplicationClass is created here and replaces the one from the line
-                    // above in oApp; only this later instance is released at the end.
-                    oApp = new Outlook.ApplicationClass();
                     oNameSpace = oApp.GetNamespace("MAPI");
 
                     lboxEMailMessage.Items.Add("Starte Outlook-MAPI...");

@@ -716,11 +716,10 @@ namespace CRRUN12
 
 					foreach (CrystalDecisions.CrystalReports.Engine.Table crTable in reportDocument1.Database.Tables)
 					{
-						TableLogOnInfo	crTableLogonInfo = new TableLogOnInfo();
 						// Cloning the table's current logon keeps the settings stored in the
 						// report, including integrated security, and only the fields below are
 						// overwritten.
-						crTableLogonInfo = (TableLogOnInfo)crTable.LogOnInfo.Clone();	// so brauche ich die Integrated-Security nicht zu berücksichtigen
+						TableLogOnInfo crTableLogonInfo = (TableLogOnInfo)crTable.LogOnInfo.Clone();	// so brauche ich die Integrated-Security nicht zu berücksichtigen
 
 						if (GlobaleVariablen.SqlDatenbankTyp != "ORACLE")
 						{

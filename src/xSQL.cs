@@ -104,7 +104,7 @@ namespace CRRUN12
                         // The result of Read is discarded, so an empty result still returns a
                         // reader, and reading a column then fails.
                         QueryResultReader.Read();
-                        return (IDataReader)QueryResultReader;
+                        return QueryResultReader;
                     }                
                 case "MYSQL":
                     {
@@ -112,7 +112,7 @@ namespace CRRUN12
                         MySqlDataReader QueryResultReader;
                         QueryResultReader = QueryCommand.ExecuteReader();
                         QueryResultReader.Read();
-                        return (IDataReader)QueryResultReader;
+                        return QueryResultReader;
                     }
                 case "ORACLE":
                     // Only the Oracle branch catches errors; there a failure shows a message box
@@ -185,7 +185,6 @@ namespace CRRUN12
             MySqlDataAdapter MYSQLAdapter = null;
             OracleDataAdapter ORACLEAdapter = null;
             DataTable DataTable1 = null;
-            CRRUN12.xBib.Biblio Biblio = new CRRUN12.xBib.Biblio();
             if (GlobaleVariablen.SqlDatenbankTyp == "MSSQL")
             {
                 SqlConnection SQLConnection = new SqlConnection(GlobaleVariablen.sConnectionString);

@@ -829,10 +829,9 @@ namespace CRRUN12.xBib
 		public int GetRegistryInt(string sSubKey, string sValueName, int iDefault)
 		{
 			int iRetVal = 0;
-			RegistryKey key = Registry.CurrentUser;
-			RegistryKey key2 = key.OpenSubKey(RegKeyName + sSubKey);
+			RegistryKey key = Registry.CurrentUser.OpenSubKey(RegKeyName + sSubKey);
 
-			if (key2 == null)
+			if (key == null)
 			{
 				return iDefault;
 			}
@@ -842,13 +841,13 @@ namespace CRRUN12.xBib
 				{
 					// This only works for values stored as DWORD, as SetRegistryInt writes them. A
 					// string value fails the cast and yields iDefault.
-					iRetVal = (int)key2.GetValue(sValueName);
+					iRetVal = (int)key.GetValue(sValueName);
 				}
 				catch (Exception)
 				{
 					iRetVal = iDefault;
 				}
-				key2.Close();
+				key.Close();
 			}
 			return iRetVal;
 		}
