@@ -624,12 +624,10 @@ namespace CRRUN12
 
                         // The position number of the item to be rendered.
                         int position = oMailItem.Body.Length + 1;
-                        // The content type of the Item object.
-                        int olEmbeddedItem = 1;
                         // The source file path for the Item.
                         sVerzeichnis = lBoxEMailAnhang.Items[i].ToString();
                         lboxEMailMessage.Items.Add("Anhang: " + sVerzeichnis);
-                        try { oMailItem.Attachments.Add(sVerzeichnis, olEmbeddedItem, position, attachment); }
+                        try { oMailItem.Attachments.Add(sVerzeichnis, Outlook.OlAttachmentType.olByValue, position, attachment); }
                         catch (Exception ex)
                         {
                             lboxEMailMessage.Items.Add("Fehler bei Anhang: " + sVerzeichnis + ":");

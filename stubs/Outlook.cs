@@ -13,6 +13,7 @@ namespace Microsoft.Office.Interop.Outlook
 	public enum OlDefaultFolders { olFolderOutbox = 4 }
 	public enum OlItemType { olMailItem = 0 }
 	public enum OlBodyFormat { olFormatPlain = 1, olFormatRichText = 3 }
+	public enum OlAttachmentType { olByValue = 1 }
 
 	public interface Application
 	{
