@@ -883,6 +883,7 @@ namespace CRRUN12
                 lBoxEMailAnhang.TopIndex = 0;
             }
         }
+
+        #endregion
     }
 }
-#endregion
