@@ -7,10 +7,10 @@ using Xunit;
 
 namespace CRRUN12.Tests
 {
-	/// <summary>Ein kurzer Test je Job 1 bis 9 (../shared/PROJECT.md), durch Form1 auf einem Job aus der Registry.</summary>
+	/// <summary>Ein kurzer Test je Ausgabe-Job (Start, Drucker, Vorschau, Export, E-Mail, PDF, universelle Reports), durch Form1 auf einem Job aus der Registry.</summary>
 	public class AusgabeJobTests : TestBasis
 	{
-		// ---------- 1. Start ----------
+		// ---------- Start ----------
 
 		[Fact]
 		public void NurStarten_BleibtVerborgenMitMenueUndLaesstJobLiegen()
@@ -26,7 +26,7 @@ namespace CRRUN12.Tests
 				Assert.Contains(punkt, menue);
 		}
 
-		// ---------- 2. Druck ----------
+		// ---------- Druck ----------
 
 		[Fact]
 		public void Druckjob_SchreibtSpoolMitKopienSeitenSchachtUndDokument()
@@ -60,7 +60,7 @@ namespace CRRUN12.Tests
 			Assert.Equal("0", Wert(@"CRRUN12\COUNTER", "JOBNR_MAX"));
 		}
 
-		// ---------- 3. Vorschau ----------
+		// ---------- Vorschau ----------
 
 		[Fact]
 		public void Vorschau_ZeigtReportAnStartseiteUndZoom()
@@ -77,7 +77,7 @@ namespace CRRUN12.Tests
 			Assert.Equal("0", Wert(@"CRRUN12\COUNTER", "JOBNR_MAX"));
 		}
 
-		// ---------- 4. Export ----------
+		// ---------- Export ----------
 
 		[Fact]
 		public void Export_SchreibtGewaehltesFormatInGewaehlteDatei()
@@ -100,7 +100,7 @@ namespace CRRUN12.Tests
 			Assert.Empty(Meldungen);
 		}
 
-		// ---------- 5. E-Mail ----------
+		// ---------- E-Mail ----------
 
 		[Fact]
 		public void EMail_WeiterZeigtMailseiteUndOutlookSendetPdfMitDokument()
@@ -156,7 +156,7 @@ namespace CRRUN12.Tests
 			Assert.Empty(Meldungen);
 		}
 
-		// ---------- 6. Adresssuche ----------
+		// ---------- Adresssuche ----------
 
 		[Fact]
 		public void Adresssuche_UebernimmtEMailUndImFaxModusDieFaxnummer()
@@ -185,7 +185,7 @@ namespace CRRUN12.Tests
 			Assert.Equal("[FAX:0711-2]", Feld<ComboBox>(fax, "cboEMailCC").Text);
 		}
 
-		// ---------- 7. Anhänge ----------
+		// ---------- Anhänge ----------
 
 		[Fact]
 		public void Anhaenge_AuftragsdokumenteHinzuUndMarkierteEntfernen()
@@ -229,7 +229,7 @@ namespace CRRUN12.Tests
 			Assert.Equal(Sortiert(new[] { "/dok/b.pdf", datei }), Sortiert(anhang.Items));
 		}
 
-		// ---------- 8. PDF ----------
+		// ---------- PDF ----------
 
 		[Fact]
 		public void PdfJob_SchreibtPdfUndEineDokumentZeileFuerKalkulationUndKostentraeger()
@@ -244,7 +244,7 @@ namespace CRRUN12.Tests
 			Assert.Equal("0", Wert(@"CRRUN12\COUNTER", "JOBNR_MAX"));
 		}
 
-		// ---------- 9. Universelle Reports ----------
+		// ---------- Universelle Reports ----------
 
 		[Fact]
 		public void UniverselleReports_ListetRptUndStartetGewaehltenInDerVorschau()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CRRUN12.Tests
 {
-	/// <summary>Jobs 10 bis 18 (../shared/PROJECT.md): Verbindung, Konfiguration, Report-Aufbau, Bedienung des Fensters.</summary>
+	/// <summary>Verbindung, Konfiguration, Report-Aufbau, Bedienung des Fensters.</summary>
 	public class BedienungJobTests : TestBasis
 	{
 		[Fact]
