@@ -85,7 +85,7 @@ namespace CRRUN12
 			}
 
 			//---- Alle Jobs verarbeiten, angefangen vom ersten der unverarbeitet ist
-			for (; iJOBNR <= iJOBMAX; ) {
+			while (iJOBNR <= iJOBMAX) {
 				try {
 					ReportLadenUndVerarbeiten(iJOBNR, iJOBMAX);
                     // With universal reports only this one job is handled and marked as finished,
