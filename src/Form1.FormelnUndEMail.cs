@@ -573,9 +573,7 @@ namespace CRRUN12
                     }
                     else
                     {
-                        // The null-coalescing only guards the direct send; the popup path passes
-                        // the texts unchanged.
-                        mapi.SendMailDirect(tboxEMailBetreff.Text ?? string.Empty, rtextBoxEMailText.Text ?? string.Empty);
+                        mapi.SendMailDirect(tboxEMailBetreff.Text, rtextBoxEMailText.Text);
                     }
                 }
 
